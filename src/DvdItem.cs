@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using RemoteWidgets;
 using CmPlayerTenFoot.Properties;
-using PreferencesSelrinex;
+using PreferencesCrm;
 
 namespace CmPlayerTenFoot
 {
@@ -48,7 +48,7 @@ namespace CmPlayerTenFoot
             DirectoryInfo info = new DirectoryInfo(directoryPath);
             this.path = info.FullName;
             this.text = Resources.DVD_Prefix + info.Name;
-            PreferencesSelrinex.MovieConfig config = MovieConfig.FromDvdPath(directoryPath);
+            PreferencesCrm.MovieConfig config = MovieConfig.FromDvdPath(directoryPath);
             // Folders with no stored tracks get the "*" prefix to mark them as not yet scanned.
             if (config.Tracks.Count == 0)
                 text = UnscannedPrefix + text;

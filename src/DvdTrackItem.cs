@@ -185,7 +185,7 @@ namespace CmPlayerTenFoot
                 Rectangle s = new Rectangle(availableWidth, bounds.Top + (bounds.Height / 2), bounds.Width - availableWidth, bounds.Height / 2);
 
                 Brush brushDrillBackground, brushDrillText;
-                support.RemoteColors.GetStateColors(RemoteState.Thirdline, out brushDrillBackground, out brushDrillText);
+                support.RemoteColors.GetStateColors(RemoteState.Selected, out brushDrillBackground, out brushDrillText);
 
                 if (optionSelected == OptionSelected.FileName)
                 {
@@ -216,7 +216,7 @@ namespace CmPlayerTenFoot
                 return;
             }
 
-            // Button navigation keys are handled before Action, so they only move optionSelected
+            // Button navigation keys are handled before Enter, so they only move optionSelected
             // and ask for a repaint.
             if (ItemButton.TryHandleButtonKey(keyArgs.Key, buttons, ref optionSelected))
             {
@@ -226,7 +226,7 @@ namespace CmPlayerTenFoot
                 return;
             }
 
-            if (keyArgs.Key == RemoteKey.Action)
+            if (keyArgs.Key == RemoteKey.Enter)
             {
                 switch (optionSelected)
                 {
@@ -236,7 +236,7 @@ namespace CmPlayerTenFoot
                         break;
 
                     case OptionSelected.ConfigureButton:
-                        // Raised without a null check, so a handler must be attached before Action
+                        // Raised without a null check, so a handler must be attached before Enter
                         // reaches the configure button. The selection then goes back to the name.
                         ConfigureDvdTrack(this, new MovieTrackArgs(config, trackIndex));
                         optionSelected = OptionSelected.FileName;
@@ -247,7 +247,7 @@ namespace CmPlayerTenFoot
                         break;
                 }
             }
-            else if (keyArgs.Key == RemoteKey.Play || keyArgs.Key == RemoteKey.Forward)
+            else if (keyArgs.Key == RemoteKey.Play || keyArgs.Key == RemoteKey.FastForward)
             {
                 HandleSelect();
                 keyArgs.Handled = true;
@@ -257,7 +257,7 @@ namespace CmPlayerTenFoot
         private void HandleSelect()
         {
             // Raised without a null check, so a PlayDvdTrack handler must be attached before
-            // Action, Play or Forward is handled.
+            // Enter, Play or FastForward is handled.
             PlayDvdTrack(this, new MovieTrackArgs(config, trackIndex));
         }
     }

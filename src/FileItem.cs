@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 
 using RemoteWidgets;
-using PreferencesSelrinex;
+using PreferencesCrm;
 using CmPlayerTenFoot.Properties;
 
 namespace CmPlayerTenFoot

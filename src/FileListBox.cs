@@ -18,7 +18,6 @@ namespace CmPlayerTenFoot
 		public delegate void MovieConfigEvent( object sender, MovieConfigArgs args );
 		public delegate bool ConfirmDelete( String caption );
 		public delegate void DirectoryEvent( object sender, DirectoryArgs args );
-		enum DirectoryType { Normal, UpPath, TopLevel };
 
 	public class FileListBox : RemoteListBox, IRemoteListSupport
 	{

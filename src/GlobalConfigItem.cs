@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using RemoteWidgets;
-using PreferencesSelrinex;
+using PreferencesCrm;
 using CmPlayerTenFoot.Properties;
 
 namespace CmPlayerTenFoot

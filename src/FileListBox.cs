@@ -95,7 +95,7 @@ namespace CmPlayerTenFoot
 
 			switch (keyArgs.Key)
 			{
-				case RemoteKey.Down:
+				case RemoteKey.Back:
 					if (MoveUpOneDirectory())
 						keyArgs.Handled = true;
 					else
@@ -466,7 +466,7 @@ namespace CmPlayerTenFoot
 				videoTsPath = Path.Combine( videoTsPath, "VIDEO_TS" );
 
 			// Only title-set zero IFO files are read, one per title set.
-			string[] titleZeroIfos = Directory.GetFiles( videoTsPath, "*_0.ifo" );
+			string[] titleZeroIfos = Directory.GetFiles( videoTsPath, "*_0.IFO" );
 
 			List<TrackConfig> tracks = new List<TrackConfig>();
 
@@ -684,7 +684,7 @@ namespace CmPlayerTenFoot
 		}
 
 		/// <summary>
-		/// Called for the Down key. It works only when the first item is an up-path entry, and it
+		/// Called for the Back key. It works only when the first item is an up-path entry, and it
 		/// records the current selection under the parent before moving up.
 		/// </summary>
 		bool MoveUpOneDirectory()

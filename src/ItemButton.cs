@@ -63,7 +63,7 @@ namespace CmPlayerTenFoot
                     RemoteControl.DrawSingleLine(button.text, g, font, area, selectedFore, selectedBack, buttonFormat);
                 else
                     RemoteControl.DrawSingleLine(button.text, g, font, area, fore, buttonFormat);
-                x = area.Left + (int)g.MeasureString(button.text, font).Width + lineHeight;
+                x = area.Left + (int)g.MeasureString(button.text, font).Width + lineHeight / 2;
             }
         }
 

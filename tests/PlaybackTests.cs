@@ -138,7 +138,7 @@ namespace Tests
                 closer.Tick += delegate
                 {
                     RemoteMessageBox box = Application.OpenForms.OfType<RemoteMessageBox>().FirstOrDefault();
-                    if (box == null)
+                    if (box == null || !box.Visible)
                         return;
                     shown = Sandbox.Get<string>(box, "message");
                     box.DialogResult = DialogResult.OK;

@@ -16,6 +16,7 @@ namespace RendererCrm
         private const int TickMilliseconds = 200;
 
         private System.Threading.Timer timer;
+        private object timerLock = new object();
         private Stopwatch playedTime = new Stopwatch();
         private MoviePlayer player;
         private string title;
@@ -37,13 +38,17 @@ namespace RendererCrm
             Invalidate();
         }
 
+        /// <summary>Once this returns, the timer thread sends nothing more.</summary>
         public void StopPlayer()
         {
-            if (timer != null)
-                timer.Dispose();
-            timer = null;
-            IsPlaying = false;
-            playedTime.Reset();
+            lock (timerLock)
+            {
+                if (timer != null)
+                    timer.Dispose();
+                timer = null;
+                IsPlaying = false;
+                playedTime.Reset();
+            }
         }
 
         public void PrepareToEnterConfig()
@@ -72,17 +77,19 @@ namespace RendererCrm
 
         private void Tick(object state)
         {
-            MoviePlayer playing = player;
-            if (!IsPlaying || ended || playing == null)
-                return;
-            if (playedTime.Elapsed >= playing.Duration)
+            lock (timerLock)
             {
-                ended = true;
-                OnRemoteKeyPressed(new RemoteKeyArgs(RemoteKey.Stop));
-            }
-            else if (IsHandleCreated)
-            {
-                BeginInvoke((MethodInvoker)Invalidate);
+                if (!IsPlaying || ended)
+                    return;
+                if (playedTime.Elapsed >= player.Duration)
+                {
+                    ended = true;
+                    OnRemoteKeyPressed(new RemoteKeyArgs(RemoteKey.Stop));
+                }
+                else if (IsHandleCreated)
+                {
+                    BeginInvoke((MethodInvoker)Invalidate);
+                }
             }
         }
 

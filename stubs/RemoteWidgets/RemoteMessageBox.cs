@@ -1,5 +1,6 @@
 // Replacement for the maker's remote-control widget library (RemoteWidgets): a modal message box
 // answered with remote keys.
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -14,7 +15,7 @@ namespace RemoteWidgets
         private bool yesChosen;
 
         /// <summary>
-        /// The box takes the middle of the given bounds; a Yes/No box starts on No.
+        /// The box takes the middle of the given bounds, its message wrapped; a Yes/No box starts on No.
         /// </summary>
         public RemoteMessageBox(Rectangle bounds, Font font, RemoteMessageBoxType type, string caption, string text)
         {
@@ -27,7 +28,12 @@ namespace RemoteWidgets
             ShowInTaskbar = false;
             BackColor = Color.FromArgb(30, 30, 40);
             DoubleBuffered = true;
-            Bounds = new Rectangle(bounds.Left + bounds.Width / 6, bounds.Top + bounds.Height / 3, bounds.Width * 2 / 3, bounds.Height / 3);
+            // Tall enough for the caption line, the wrapped message, the answer line and a margin.
+            int line = font.Height, width = bounds.Width * 2 / 3, height;
+            using (Graphics g = CreateGraphics())
+                height = (int)Math.Ceiling(g.MeasureString(text, font, width - 2 * line).Height) + 3 * line;
+            height = Math.Min(bounds.Height, Math.Max(bounds.Height / 3, height));
+            Bounds = new Rectangle(bounds.Left + bounds.Width / 6, bounds.Top + (bounds.Height - height) / 2, width, height);
         }
 
         protected override bool ProcessDialogKey(Keys keyData)

@@ -23,17 +23,17 @@ namespace CmPlayerTenFoot
                 codePageNames[i] = codePages[i] + " " + Encoding.GetEncoding(codePages[i]).WebName;
 
             List<IRemoteListItem> rows = new List<IRemoteListItem>();
-            rows.Add(new SettingRow(this, "File list rows", 4, 40, 1, () => GlobalConfig.FileListRows, v => GlobalConfig.FileListRows = v));
-            rows.Add(new SettingRow(this, "Padding left", 0, 400, 4, () => GlobalConfig.PaddingLeft, v => GlobalConfig.PaddingLeft = v));
-            rows.Add(new SettingRow(this, "Padding top", 0, 400, 4, () => GlobalConfig.PaddingTop, v => GlobalConfig.PaddingTop = v));
-            rows.Add(new SettingRow(this, "Padding right", 0, 400, 4, () => GlobalConfig.PaddingRight, v => GlobalConfig.PaddingRight = v));
-            rows.Add(new SettingRow(this, "Padding bottom", 0, 400, 4, () => GlobalConfig.PaddingBottom, v => GlobalConfig.PaddingBottom = v));
-            rows.Add(new SettingRow(this, "TV cropping top", 0, 200, 2, () => GlobalConfig.TvCropTop, v => GlobalConfig.TvCropTop = v));
-            rows.Add(new SettingRow(this, "DVD buffer size", 256, 16384, 256, () => GlobalConfig.DvdBufferSize, v => GlobalConfig.DvdBufferSize = v));
-            rows.Add(new SettingRow(this, "Show subtitles", new int[] { 0, 1 }, new string[] { "No", "Yes" }, () => subtitles.AutoShow ? 1 : 0, v => subtitles.AutoShow = v == 1));
-            rows.Add(new SettingRow(this, "Subtitle code page", codePages, codePageNames, () => subtitles.CodePage, v => subtitles.CodePage = v));
-            rows.Add(new SettingRow(this, "Subtitle height %", 1, 30, 1, () => subtitles.HeightPercent, v => subtitles.HeightPercent = v));
-            rows.Add(new SettingRow(this, "Subtitle position %", 0, 90, 1, () => subtitles.Position, v => subtitles.Position = v));
+            rows.Add(new SettingRow(this, Resources.File_List_Rows, 4, 40, 1, () => GlobalConfig.FileListRows, v => GlobalConfig.FileListRows = v));
+            rows.Add(new SettingRow(this, Resources.Padding_Left, 0, 400, 4, () => GlobalConfig.PaddingLeft, v => GlobalConfig.PaddingLeft = v));
+            rows.Add(new SettingRow(this, Resources.Padding_Top, 0, 400, 4, () => GlobalConfig.PaddingTop, v => GlobalConfig.PaddingTop = v));
+            rows.Add(new SettingRow(this, Resources.Padding_Right, 0, 400, 4, () => GlobalConfig.PaddingRight, v => GlobalConfig.PaddingRight = v));
+            rows.Add(new SettingRow(this, Resources.Padding_Bottom, 0, 400, 4, () => GlobalConfig.PaddingBottom, v => GlobalConfig.PaddingBottom = v));
+            rows.Add(new SettingRow(this, Resources.TV_Cropping_Top, 0, 200, 2, () => GlobalConfig.TvCropTop, v => GlobalConfig.TvCropTop = v));
+            rows.Add(new SettingRow(this, Resources.DVD_Buffer_Size, 256, 16384, 256, () => GlobalConfig.DvdBufferSize, v => GlobalConfig.DvdBufferSize = v));
+            rows.Add(new SettingRow(this, Resources.Show_Subtitles, new int[] { 0, 1 }, new string[] { Resources.No, Resources.Yes }, () => subtitles.AutoShow ? 1 : 0, v => subtitles.AutoShow = v == 1));
+            rows.Add(new SettingRow(this, Resources.Subtitle_Code_Page, codePages, codePageNames, () => subtitles.CodePage, v => subtitles.CodePage = v));
+            rows.Add(new SettingRow(this, Resources.Subtitle_Height_Percent, 1, 30, 1, () => subtitles.HeightPercent, v => subtitles.HeightPercent = v));
+            rows.Add(new SettingRow(this, Resources.Subtitle_Position_Percent, 0, 90, 1, () => subtitles.Position, v => subtitles.Position = v));
             SetItems(rows);
             SelectedIndex = 0;
         }

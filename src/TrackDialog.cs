@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using RemoteWidgets;
 using PreferencesCrm;
+using CmPlayerTenFoot.Properties;
 
 namespace CmPlayerTenFoot
 {
@@ -20,12 +21,12 @@ namespace CmPlayerTenFoot
 
             List<IRemoteListItem> rows = new List<IRemoteListItem>();
             if (track.AudioTrackIds != null)
-                rows.Add(new SettingRow(this, "Audio", track.AudioTrackIds, track.AudioTrackNames, () => track.AudioTrack, v => track.AudioTrack = v));
+                rows.Add(new SettingRow(this, Resources.Audio, track.AudioTrackIds, track.AudioTrackNames, () => track.AudioTrack, v => track.AudioTrack = v));
             if (track.SubtitleTrackIds != null)
-                rows.Add(new SettingRow(this, "Subtitles", track.SubtitleTrackIds, track.SubtitleTrackNames, () => track.SubTitleTrack, v => track.SubTitleTrack = v));
+                rows.Add(new SettingRow(this, Resources.Subtitles, track.SubtitleTrackIds, track.SubtitleTrackNames, () => track.SubTitleTrack, v => track.SubTitleTrack = v));
             if (track.AngleCount > 0)
-                rows.Add(new SettingRow(this, "Angle", 1, track.AngleCount, 1, () => track.Angle, v => track.Angle = v));
-            rows.Add(new SettingRow(this, "Top cropping", 0, 200, 2, () => track.CroppingTop, v => track.CroppingTop = v));
+                rows.Add(new SettingRow(this, Resources.Angle, 1, track.AngleCount, 1, () => track.Angle, v => track.Angle = v));
+            rows.Add(new SettingRow(this, Resources.Top_Cropping, 0, 200, 2, () => track.CroppingTop, v => track.CroppingTop = v));
             SetItems(rows);
             SelectedIndex = 0;
         }

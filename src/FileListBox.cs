@@ -262,6 +262,10 @@ namespace CmPlayerTenFoot
 					// caused by having a strange file/directory name in the middle of an unattached directory
 					// simply ignore the directory
 				}
+				catch (UnauthorizedAccessException)
+				{
+					// a directory the user may not list is shown empty
+				}
 			}
 
 			SetItems(items);
@@ -816,10 +820,11 @@ namespace CmPlayerTenFoot
 
 		private bool ShowConfirmDeleteDialog( string caption )
 		{
-			RemoteMessageBox warning = new RemoteMessageBox(
-				TopLevelControl.Bounds, Font, RemoteMessageBoxType.YesNo, "CmPlayer", caption );
-
-			return warning.ShowDialog( this ) == DialogResult.Yes;
+			using ( RemoteMessageBox warning = new RemoteMessageBox(
+				TopLevelControl.Bounds, Font, RemoteMessageBoxType.YesNo, "CmPlayer", caption ) )
+			{
+				return warning.ShowDialog( this ) == DialogResult.Yes;
+			}
 		}
 	}
 

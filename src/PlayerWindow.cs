@@ -816,9 +816,13 @@ namespace CmPlayerTenFoot
                                 break;
                         }
                         // Zero means the command has no mapping, and the message then only reaches
-                        // the default handling.
+                        // the default handling; a handled command returns TRUE and stops there.
                         if (key != 0)
+                        {
                             HandleKey(new RemoteKeyArgs(key));
+                            m.Result = new IntPtr(1);
+                            return;
+                        }
                         break;
                     }
 

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using CmPlayerTenFoot;
 using PreferencesCrm;
@@ -10,6 +12,13 @@ namespace Tests
 {
     public class FileListTests
     {
+        [DllImport("libc")]
+        private static extern int chmod(string path, int mode);
+
+        /// <summary>Checks this thread's file access as another user, so that root is refused too.</summary>
+        [DllImport("libc")]
+        private static extern int setfsuid(int uid);
+
         [Fact]
         public void BrowseListsFoldersDvdsAndMovieFilesAndWalksUpAndDown()
         {
@@ -44,6 +53,22 @@ namespace Tests
                 sandbox.Select(movies);
                 sandbox.Press(Keys.Enter);
                 Assert.Equal(movies, ((IFileListItem)sandbox.List.SelectedItem).FullPath);
+
+                string locked = sandbox.Folder("Movies/Locked");
+                sandbox.Press(Keys.Enter);
+                sandbox.Select(locked);
+                chmod(locked, 0);
+                setfsuid(65534);
+                try
+                {
+                    sandbox.Press(Keys.Enter);
+                }
+                finally
+                {
+                    setfsuid(0);
+                    chmod(locked, Convert.ToInt32("700", 8));
+                }
+                Assert.Equal(new[] { locked }, sandbox.List.Items.Select(item => ((IFileListItem)item).FullPath));
             }
         }
 

@@ -21,7 +21,7 @@ namespace Tests
                 PlayerWindow window = sandbox.Start(movie);
                 PlayerRenderer renderer = sandbox.Get<PlayerRenderer>("renderer");
 
-                sandbox.Send(WM_APPCOMMAND, 0, new IntPtr(14 << 16));
+                Assert.Equal(new IntPtr(1), sandbox.Send(WM_APPCOMMAND, 0, new IntPtr(14 << 16)).Result);
                 Assert.True(renderer.IsPaused);
                 sandbox.Send(WM_APPCOMMAND, 0, new IntPtr(13 << 16));
                 Assert.Equal("FileList", sandbox.Panel);

@@ -45,8 +45,8 @@ namespace CmPlayerTenFoot
 
         private static TraceCrm tracer = new TraceCrm(MethodBase.GetCurrentMethod().ReflectedType, TraceType.Info);
         private MovieTrackArgs movieTrackPlaying;
-        private VLanPanel previousPanel;
-        private VLanPanel currentPanel;
+        private WindowPanel previousPanel;
+        private WindowPanel currentPanel;
         private Bitmap fileListBgnd;
         private Bitmap globalConfigBgnd;
         private Bitmap fileConfigBgnd;
@@ -162,7 +162,7 @@ namespace CmPlayerTenFoot
                     else
                     {
                         fileListBox.LoadDirectory(this, new DirectoryArgs(dir));
-                        ShowPanel(VLanPanel.FileList);
+                        ShowPanel(WindowPanel.FileList);
                         movieTrackPlaying = new MovieTrackArgs(movie, 0);
                         StartMovieTrack();
                         // Returning here skips the final ShowPanel(FileList), which would stop the
@@ -192,7 +192,7 @@ namespace CmPlayerTenFoot
                     }
                 }
             }
-            ShowPanel(VLanPanel.FileList);
+            ShowPanel(WindowPanel.FileList);
         }
 
         /// <summary>
@@ -200,11 +200,11 @@ namespace CmPlayerTenFoot
         /// showing. previousPanel records the panel being left, which lets a dialog close back to
         /// it.
         /// </summary>
-        private void ShowPanel(VLanPanel panel)
+        private void ShowPanel(WindowPanel panel)
         {
             switch (panel)
             {
-                case VLanPanel.FileList:
+                case WindowPanel.FileList:
                     fileListBox.Show();
                     this.ActiveControl = fileListBox;
                     // Showing the file list always stops playback, whatever panel was showing
@@ -212,21 +212,21 @@ namespace CmPlayerTenFoot
                     renderer.StopPlayer();
                     break;
 
-                case VLanPanel.Player:
+                case WindowPanel.Player:
                     renderer.Show();
                     renderer.Select();
                     // This must run before currentPanel is updated below, because it checks the
                     // panel being left.
-                    if (currentPanel == VLanPanel.Options)
+                    if (currentPanel == WindowPanel.Options)
                         renderer.PrepareToExitConfig();
                     break;
 
-                case VLanPanel.Options:
+                case WindowPanel.Options:
                     trackDialog.Show();
                     this.ActiveControl = trackDialog;
                     break;
 
-                case VLanPanel.GlobalConfig:
+                case WindowPanel.GlobalConfig:
                     globalConfigDialog.Show();
                     this.ActiveControl = globalConfigDialog;
                     break;
@@ -238,22 +238,22 @@ namespace CmPlayerTenFoot
             previousPanel = currentPanel;
             switch (currentPanel)
             {
-                case VLanPanel.None:
+                case WindowPanel.None:
                 // None is the state at startup, so the hidden renderer is hidden again, which has
                 // no effect.
-                case VLanPanel.Player:
+                case WindowPanel.Player:
                     renderer.Hide();
                     break;
 
-                case VLanPanel.FileList:
+                case WindowPanel.FileList:
                     fileListBox.Hide();
                     break;
 
-                case VLanPanel.GlobalConfig:
+                case WindowPanel.GlobalConfig:
                     globalConfigDialog.Hide();
                     break;
 
-                case VLanPanel.Options:
+                case WindowPanel.Options:
                     trackDialog.Hide();
                     break;
             }
@@ -292,7 +292,7 @@ namespace CmPlayerTenFoot
             }
             switch (this.currentPanel)
             {
-                case VLanPanel.Player:
+                case WindowPanel.Player:
                     renderer.HandleKey(keyArgs);
                     switch (keyArgs.Key)
                     {
@@ -326,12 +326,12 @@ namespace CmPlayerTenFoot
                             // This uses movieTrackPlaying, which is set whenever the Player panel
                             // is showing.
                             trackDialog.Initialize(movieTrackPlaying.MovieConfig, (movieTrackPlaying.TrackIndex));
-                            ShowPanel(VLanPanel.Options);
+                            ShowPanel(WindowPanel.Options);
                             break;
                     }
                     break;
 
-                case VLanPanel.FileList:
+                case WindowPanel.FileList:
                     fileListBox.HandleKey(keyArgs);
                     switch (keyArgs.Key)
                     {
@@ -347,11 +347,11 @@ namespace CmPlayerTenFoot
                     }
                     break;
 
-                case VLanPanel.Options:
+                case WindowPanel.Options:
                     this.trackDialog.HandleKey(keyArgs);
                     break;
 
-                case VLanPanel.GlobalConfig:
+                case WindowPanel.GlobalConfig:
                     this.globalConfigDialog.HandleKey(keyArgs);
                     break;
             }
@@ -410,7 +410,7 @@ namespace CmPlayerTenFoot
             }
             switch (this.currentPanel)
             {
-                case VLanPanel.FileList:
+                case WindowPanel.FileList:
                     // One extra row is counted for the title line, so the list's font fits its
                     // rows and the title.
                     AdjustDialogBounds(fileListBox, GlobalConfig.FileListRows + 1 /*Account for title*/);
@@ -423,7 +423,7 @@ namespace CmPlayerTenFoot
                     }
                     break;
 
-                case VLanPanel.Player:
+                case WindowPanel.Player:
                     if (WindowState == FormWindowState.Maximized)
                     {
                         // for multiple displays
@@ -443,7 +443,7 @@ namespace CmPlayerTenFoot
                     }
                     break;
 
-                case VLanPanel.Options:
+                case WindowPanel.Options:
                     AdjustDialogBounds(this.trackDialog, 25);
                     Rectangle rect2 = this.trackDialog.ClientRectangle;
                     if (rect2.Size != trackDialog.RemoteColors.BackgroundBitmapSize)
@@ -452,7 +452,7 @@ namespace CmPlayerTenFoot
                     }
                     break;
 
-                case VLanPanel.GlobalConfig:
+                case WindowPanel.GlobalConfig:
                     AdjustDialogBounds(this.globalConfigDialog, 28);
                     Rectangle rect1 = this.globalConfigDialog.ClientRectangle;
                     if (rect1.Size != globalConfigDialog.RemoteColors.BackgroundBitmapSize)
@@ -485,7 +485,7 @@ namespace CmPlayerTenFoot
         private void StopTrack()
         {
             renderer.StopPlayer();
-            ShowPanel(VLanPanel.FileList);
+            ShowPanel(WindowPanel.FileList);
         }
 
         /// <summary>
@@ -585,7 +585,7 @@ namespace CmPlayerTenFoot
             }
             string title = Path.GetFileNameWithoutExtension(moviePath);
             renderer.StartPlayer(player, title, movieTrackPlaying);
-            ShowPanel(VLanPanel.Player);
+            ShowPanel(WindowPanel.Player);
         }
 
         private void StartDvdTrack()
@@ -642,7 +642,7 @@ namespace CmPlayerTenFoot
             }
             AddTextSubtitler(player, sourceAnalyzer.SubtitleFileLocations, isMainTrack);
             renderer.StartPlayer(player, titleTrackName, movieTrackPlaying);
-            ShowPanel(VLanPanel.Player);
+            ShowPanel(WindowPanel.Player);
         }
 
         private void control_RemoteKeyPressed(object sender, RemoteKeyArgs args)
@@ -672,7 +672,7 @@ namespace CmPlayerTenFoot
         private void fileListBox_GlobalConfigRequest(object sender, EventArgs e)
         {
             this.globalConfigDialog.Initialize();
-            ShowPanel(VLanPanel.GlobalConfig);
+            ShowPanel(WindowPanel.GlobalConfig);
         }
 
         private void fileListBox_MovieSelected(object sender, MovieTrackArgs args)
@@ -715,7 +715,7 @@ namespace CmPlayerTenFoot
         private void fileListBox_ConfigureTrack(object sender, MovieTrackArgs args)
         {
             this.trackDialog.Initialize(args.MovieConfig, args.TrackIndex);
-            ShowPanel(VLanPanel.Options);
+            ShowPanel(WindowPanel.Options);
         }
 
         private void dialog_Closed(object sender, EventArgs e)

@@ -748,7 +748,7 @@ namespace CmPlayerTenFoot
                                     // While a track plays, returning here without calling
                                     // base.WndProc swallows the request, so the screensaver and
                                     // monitor power-off do not start.
-                                    m.Result = new IntPtr(0);
+                                    m.Result = IntPtr.Zero;
                                     return;
                             }
                         }
@@ -757,7 +757,7 @@ namespace CmPlayerTenFoot
 
                 case WM_APPCOMMAND:
                     {
-                        RemoteKey key = 0;
+                        RemoteKey key = RemoteKey.None;
                         // WM_APPCOMMAND keeps the command in the high word of lParam with the
                         // device bits masked off; for example, lParam 0x000E0000 gives 0xE0000 >>
                         // 16 = 14, which is play/pause.
@@ -815,9 +815,9 @@ namespace CmPlayerTenFoot
                                 key = RemoteKey.ChannelDown;
                                 break;
                         }
-                        // Zero means the command has no mapping, and the message then only reaches
+                        // None means the command has no mapping, and the message then only reaches
                         // the default handling; a handled command returns TRUE and stops there.
-                        if (key != 0)
+                        if (key != RemoteKey.None)
                         {
                             HandleKey(new RemoteKeyArgs(key));
                             m.Result = new IntPtr(1);
@@ -903,7 +903,7 @@ namespace CmPlayerTenFoot
                 }
                 if (remoteKey != -1)
                 {
-                    RemoteKey key = 0;
+                    RemoteKey key = RemoteKey.None;
                     switch (remoteKey)
                     {
                         case 521:
@@ -911,7 +911,7 @@ namespace CmPlayerTenFoot
                             break;
                     }
                     // Only the codes mapped above become keys; every other code is ignored.
-                    if (key != 0)
+                    if (key != RemoteKey.None)
                     {
                         HandleKey(new RemoteKeyArgs(key));
                     }

@@ -325,7 +325,7 @@ namespace CmPlayerTenFoot
                             renderer.PrepareToEnterConfig();
                             // This uses movieTrackPlaying, which is set whenever the Player panel
                             // is showing.
-                            trackDialog.Initialize(movieTrackPlaying.MovieConfig, (movieTrackPlaying.TrackIndex));
+                            trackDialog.Initialize(movieTrackPlaying.MovieConfig, movieTrackPlaying.TrackIndex);
                             ShowPanel(WindowPanel.Options);
                             break;
                     }
@@ -414,10 +414,9 @@ namespace CmPlayerTenFoot
                     // One extra row is counted for the title line, so the list's font fits its
                     // rows and the title.
                     AdjustDialogBounds(fileListBox, GlobalConfig.FileListRows + 1 /*Account for title*/);
-                    Rectangle rect = fileListBox.ClientRectangle;
                     // The background bitmap is scaled again only when the size changes, which
                     // avoids rescaling it on every resize.
-                    if (rect.Size != fileListBox.RemoteColors.BackgroundBitmapSize)
+                    if (fileListBox.ClientRectangle.Size != fileListBox.RemoteColors.BackgroundBitmapSize)
                     {
                         fileListBox.RemoteColors.UseBitmapAsBackground(fileListBgnd, fileListBox.ClientRectangle.Size);
                     }
@@ -427,9 +426,7 @@ namespace CmPlayerTenFoot
                     if (WindowState == FormWindowState.Maximized)
                     {
                         // for multiple displays
-                        Screen screen = System.Windows.Forms.Screen.FromRectangle(this.Bounds);
-                        Rectangle area = screen.WorkingArea;
-                        Size size = area.Size;
+                        Size size = Screen.FromRectangle(this.Bounds).WorkingArea.Size;
                         Rectangle bounds = new Rectangle(
                             GlobalConfig.PaddingLeft,
                             GlobalConfig.PaddingTop,
@@ -445,8 +442,7 @@ namespace CmPlayerTenFoot
 
                 case WindowPanel.Options:
                     AdjustDialogBounds(this.trackDialog, 25);
-                    Rectangle rect2 = this.trackDialog.ClientRectangle;
-                    if (rect2.Size != trackDialog.RemoteColors.BackgroundBitmapSize)
+                    if (this.trackDialog.ClientRectangle.Size != trackDialog.RemoteColors.BackgroundBitmapSize)
                     {
                         this.trackDialog.RemoteColors.UseBitmapAsBackground(this.fileConfigBgnd, this.trackDialog.ClientRectangle.Size);
                     }
@@ -454,8 +450,7 @@ namespace CmPlayerTenFoot
 
                 case WindowPanel.GlobalConfig:
                     AdjustDialogBounds(this.globalConfigDialog, 28);
-                    Rectangle rect1 = this.globalConfigDialog.ClientRectangle;
-                    if (rect1.Size != globalConfigDialog.RemoteColors.BackgroundBitmapSize)
+                    if (this.globalConfigDialog.ClientRectangle.Size != globalConfigDialog.RemoteColors.BackgroundBitmapSize)
                     {
                         this.globalConfigDialog.RemoteColors.UseBitmapAsBackground(this.globalConfigBgnd, this.globalConfigDialog.ClientRectangle.Size);
                     }
@@ -735,8 +730,7 @@ namespace CmPlayerTenFoot
                         {
                             // The low four bits of a WM_SYSCOMMAND wParam are used by the system,
                             // so they are masked off before comparing with the SC_ values.
-                            int val = m.WParam.ToInt32() & 0xFFF0;
-                            switch (val)
+                            switch (m.WParam.ToInt32() & 0xFFF0)
                             {
                                 case SC_CLOSE:
                                     // Close goes on to base.WndProc, so the player is stopped
@@ -852,7 +846,7 @@ namespace CmPlayerTenFoot
             IntPtr lpb = Marshal.AllocHGlobal(size);
             try
             {
-                int size2 = NativeRawInput.GetRawInputData(
+                int copiedSize = NativeRawInput.GetRawInputData(
                     message.LParam,
                     NativeRawInput.RawInputCommand.Input,
                     lpb,
@@ -860,7 +854,7 @@ namespace CmPlayerTenFoot
                     Marshal.SizeOf(typeof(NativeRawInput.RAWINPUTHEADER)));
                 // If the second call does not return the size the first call reported, the buffer
                 // cannot be trusted and the message is dropped.
-                if (size != size2)
+                if (size != copiedSize)
                 {
                     return;
                 }
@@ -869,11 +863,11 @@ namespace CmPlayerTenFoot
                     Marshal.PtrToStructure(lpb, typeof(NativeRawInput.RAWINPUT));
 
                 byte[] rawData = new byte[raw.HID.Size];
-                long lpb2 = lpb.ToInt64();
+                long hidData = lpb.ToInt64();
                 // The HID payload follows the RAWINPUT header and two 32-bit fields, the size and
                 // the count, hence the extra 8 bytes.
-                lpb2 += (Marshal.SizeOf(typeof(NativeRawInput.RAWINPUTHEADER)) + 8);
-                Marshal.Copy(new IntPtr(lpb2), rawData, 0, raw.HID.Size);
+                hidData += Marshal.SizeOf(typeof(NativeRawInput.RAWINPUTHEADER)) + 8;
+                Marshal.Copy(new IntPtr(hidData), rawData, 0, raw.HID.Size);
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat("dwSize {0} hid Size {1} Count {2} rawData ", size, raw.HID.Size, raw.HID.Count);
                 for (int i = 0; i < raw.HID.Size; i++)
@@ -897,8 +891,7 @@ namespace CmPlayerTenFoot
                         int msb = rawData[2];
                         // A 3-byte report has a little-endian 16-bit code after the report id;
                         // bytes 0x09 0x02 give (2 << 8) + 9 = 521.
-                        int xx = (msb << 8) + lsb;
-                        remoteKey = xx;
+                        remoteKey = (msb << 8) + lsb;
                         break;
                 }
                 if (remoteKey != -1)

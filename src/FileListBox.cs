@@ -408,46 +408,47 @@ namespace CmPlayerTenFoot
 		/// </summary>
 		public static void FindSpecialTracks( MovieConfig config, ref int mainMovie, ref Dictionary<int, object> episodeIndices )
 		{
-			int dividableByThreeMax = -1;
-			int dividableByThreeIndex = -1;
+			int longestDuration = -1;
+			int longestIndex = -1;
 
-			int maxDuration = -1;
+			int secondLongestDuration = -1;
 			for ( int i = 0; i < config.Tracks.Count; i++ )
 			{
 				TrackConfig track = config.Tracks[ i ];
-				// maxDuration keeps the second-longest duration seen so far; the old longest moves
-				// down into it before being replaced.
-				if ( track.Duration > dividableByThreeMax )
+				// The old longest duration moves down into secondLongestDuration before it is
+				// replaced.
+				if ( track.Duration > longestDuration )
 				{
-					maxDuration = dividableByThreeMax;
+					secondLongestDuration = longestDuration;
 					
-					dividableByThreeMax = track.Duration;
-					dividableByThreeIndex = i;
+					longestDuration = track.Duration;
+					longestIndex = i;
 				}
-				else if ( track.Duration > maxDuration )
+				else if ( track.Duration > secondLongestDuration )
 				{
-					maxDuration = track.Duration;
+					secondLongestDuration = track.Duration;
 				}
 			}
 
 			mainMovie = -1;
-			if ( dividableByThreeIndex != -1 )
+			if ( longestIndex != -1 )
 			{
-				// A single track leaves maxDuration at -1, so that track is always the main film.
-				if ( maxDuration == -1 || dividableByThreeMax > maxDuration * 3 / 2 )
+				// A single track leaves secondLongestDuration at -1, so that track is always the main
+				// film.
+				if ( secondLongestDuration == -1 || longestDuration > secondLongestDuration * 3 / 2 )
 				{
-					mainMovie = dividableByThreeIndex;
+					mainMovie = longestIndex;
 					return;
 				}
 
-				dividableByThreeIndex = -1;
+				longestIndex = -1;
 
 				for ( int i = 0; i < config.Tracks.Count; i++ )
 				{
 					TrackConfig track = config.Tracks[ i ];
 					// Integer arithmetic truncates here, so a duration of 67 becomes 100 and
 					// qualifies against a longest of 100.
-					if ( track.Duration * 3 / 2 >= dividableByThreeMax )
+					if ( track.Duration * 3 / 2 >= longestDuration )
 					{
 							// Dictionary.Add throws on a duplicate key, so the caller must pass an
 							// empty dictionary.
@@ -706,7 +707,7 @@ namespace CmPlayerTenFoot
 			}
 
 			SelectedIndex = 0;
-			((RemoteControl)this).HandleKey( new RemoteKeyArgs( RemoteKey.Enter ) );
+			HandleKey( new RemoteKeyArgs( RemoteKey.Enter ) );
 			return true;
 		}
 

@@ -172,17 +172,11 @@ namespace CmPlayerTenFoot
                 g.FillRectangle(brushBackground, bounds);
             }
 
-            int itemHeight = Convert.ToInt32(f.GetHeight(g));
-
             // Non-normal states draw a raised border, the label (highlighted when the name is
             // selected) and then the button line.
             if (state != RemoteState.Normal)
             {
                 ControlPaint.DrawBorder3D(g, bounds, Border3DStyle.RaisedInner);
-
-                int availableWidth = itemHeight;
-
-                Rectangle s = new Rectangle(availableWidth, bounds.Top + (bounds.Height / 2), bounds.Width - availableWidth, bounds.Height / 2);
 
                 Brush brushDrillBackground, brushDrillText;
                 support.RemoteColors.GetStateColors(RemoteState.Selected, out brushDrillBackground, out brushDrillText);

@@ -41,7 +41,6 @@ namespace CmPlayerTenFoot
                 long filesize_k = filesize >> 10;
                 if(filesize_k < maxUnitValue) {
                     fileSize = filesize_k.ToString();
-                    int leftover = Convert.ToInt32(filesize - (filesize_k << 10));
                     units = "K";
                 }
                 else {
@@ -49,14 +48,12 @@ namespace CmPlayerTenFoot
                     long filesize_m = filesize >> 20;
                     if(filesize_m < maxUnitValue) {
                         fileSize = filesize_m.ToString();
-                        int leftover = Convert.ToInt32((filesize - (filesize_m << 20)) / 2048);
                         units = "M";
                     }
                     else {
                         // Gigabytes
                         long filesize_g = filesize >> 30;
                         fileSize = filesize_g.ToString();
-                        int leftover = Convert.ToInt32((filesize - (filesize_g << 30)) / 2097152);
                         units = "G";
                     }
                 }
@@ -264,7 +261,7 @@ namespace CmPlayerTenFoot
                             try {
                                 FileInfo info = new FileInfo(FullPath);
                                 // Read-only files cannot be deleted, so the flag is cleared first.
-                                if (info.IsReadOnly == true)
+                                if (info.IsReadOnly)
                                     info.IsReadOnly = false;
                                 File.Delete(FullPath);
                                 // A matching ".chapters.xml" next to the movie is removed with it
@@ -272,7 +269,7 @@ namespace CmPlayerTenFoot
                                 string metaFile = FullPath + ".chapters.xml";
                                 if (File.Exists(metaFile)) {
                                     info = new FileInfo(metaFile);
-                                    if (info.IsReadOnly == true)
+                                    if (info.IsReadOnly)
                                         info.IsReadOnly = false;
                                     File.Delete(metaFile);
                                 }

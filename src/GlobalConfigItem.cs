@@ -57,7 +57,6 @@ namespace CmPlayerTenFoot
 
         public void Paint(Graphics g, Rectangle bounds, RemoteState state, bool backgroundAlreadyFilled)
         {
-            Font font = support.Font;
             Brush backColor, foreColor;
             support.RemoteColors.GetStateColors(state, out backColor, out foreColor);
 

@@ -111,12 +111,12 @@ namespace CmPlayerTenFoot
 
             rawInputDevices[0].usUsagePage = 0xFFBC;
             rawInputDevices[0].usUsage = 0x88;
-            rawInputDevices[0].dwFlags = (UInt32)RIDEV_INPUTSINK;
+            rawInputDevices[0].dwFlags = RIDEV_INPUTSINK;
             rawInputDevices[0].hwndTarget = this.Handle;
 
             rawInputDevices[1].usUsagePage = 0x0C;
             rawInputDevices[1].usUsage = 0x01;
-            rawInputDevices[1].dwFlags = (UInt32)RIDEV_INPUTSINK;
+            rawInputDevices[1].dwFlags = RIDEV_INPUTSINK;
             rawInputDevices[1].hwndTarget = this.Handle;
 
             // This reads this.Handle, which creates the window handle inside the constructor,
